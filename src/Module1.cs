@@ -339,8 +339,8 @@ namespace MegaSDK
 
 		public MegaClientNode getRootNode()
 		{
-			// Only returns the cached field. Nothing shown here ever assigns it, so it may be
-			// null.
+			// Only returns the cached field, which a successful Authorize assigns; before that
+			// it is null.
 			return this.rootNode;
 		}
 
