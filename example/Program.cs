@@ -17,9 +17,13 @@ if (response.StatusCode == 0)
 	if (args.Length > 3)
 	{
 		MegaClientNode found = client.getNodeByPath(args[3]);
-		Console.WriteLine(found == null ? $"nothing at {args[3]}" : $"at {args[3]}: {found.Name}, handle {found.Handle}");
-		if (found != null)
+		if (found == null)
+			Console.WriteLine($"nothing at {args[3]}");
+		else
+		{
+			Console.WriteLine($"at {args[3]}: {found.Name}, handle {found.Handle}");
 			Console.WriteLine($"by handle {found.Handle}: {client.getNodeByHandle(found.Handle)?.Name ?? "nothing"}");
+		}
 	}
 }
 Console.WriteLine($"session: {client.GetDumpSession()}");
