@@ -233,8 +233,8 @@ namespace MegaSDK
 		{
 			this.rootNode = null;
 			this.tempPath = path;
-			// The ANSI copy comes from the unmanaged heap, and nothing in this constructor frees
-			// it.
+			// The ANSI copy comes from the unmanaged heap; the finally block below frees it when
+			// the build is done.
 			IntPtr intPtr = Marshal.StringToHGlobalAnsi(path);
 			sbyte* value = (sbyte*)intPtr.ToPointer();
 			// Takes 16 bytes of raw storage first and builds the API object in place afterwards.
@@ -264,6 +264,7 @@ namespace MegaSDK
 				{
 					Module1.delete(megaApi, 16uL);
 				}
+				Marshal.FreeHGlobal(intPtr);
 			}
 			this.m_ApiInstance = apiInstance;
 			Module1.bfn(3u);
@@ -318,6 +319,7 @@ namespace MegaSDK
 			sbyte* value = (sbyte*)intPtr.ToPointer();
 			// A null node means nothing exists at that path, and the caller gets null back.
 			MegaNode* node = Module1.bes(this.m_ApiInstance, value, null);
+			Marshal.FreeHGlobal(intPtr);
 			if (node != null)
 			{
 				GC.KeepAlive(this);
